@@ -76,7 +76,7 @@ while ((line = System.Console.ReadLine()) != null)
             System.Console.WriteLine($"{named.m_name} at {t.position}, yaw {t.eulerAngles.y:0}°, tilt {tilt:0}°");
             break;
         case "console":
-            Console.instance.TryRunCommand(line.Trim().Substring("console".Length));
+            Console.instance.TryRunCommand(line.Trim().Substring("console".Length).Trim());
             break;
         default:
             System.Console.WriteLine("Unknown command: " + line.Trim());

@@ -26,8 +26,15 @@ public class PickUpTests : IDisposable
         new GameObject("BepInEx_Manager").AddComponent<Plugin>();
     }
 
-    /// <summary>Lets go of everything, and takes this test's tames out of the next one's world.</summary>
+    /// <summary>Takes this test's tames out of the next one's world.</summary>
     public void Dispose()
+    {
+        LetGo();
+        foreach (Character c in Character.GetAllCharacters().Where(c => !c.IsPlayer())) c.m_tamed = false;
+    }
+
+    /// <summary>Lets go of every key and menu, and puts the player back at the origin.</summary>
+    private static void LetGo()
     {
         Use(false);
         InventoryGui.m_visible = false;
@@ -35,7 +42,6 @@ public class PickUpTests : IDisposable
         Frames(0.1f);
         player.transform.position = Vector3.zero;
         player.m_walkSpeed = 4f;
-        foreach (Character c in Character.GetAllCharacters().Where(c => !c.IsPlayer())) c.m_tamed = false;
     }
 
     private static void Frames(float seconds)
@@ -203,28 +209,26 @@ public class PickUpTests : IDisposable
     public void RefusedWhenOutOfReachRiddenBusyOrHeldByAnother()
     {
         Assert.False(Hold(Tame(9f)));
-        Dispose();
+        LetGo();
 
         Character ridden = Tame(2f);
         ridden.GetComponent<Tameable>().m_rider = player;
         Assert.False(Hold(ridden));
-        Dispose();
+        LetGo();
 
         Controls(attack: true);
         Assert.False(Hold(Tame(2f)));
-        Dispose();
+        LetGo();
 
         Character other = Tame(2f);
         Zdo(other).SetOwner(Other);
         Zdo(other).Set(HolderKey, Other);
         Zdo(other).Set(HeartbeatKey, ZNet.instance.GetTime().Ticks);
         Assert.False(Hold(other));
-        Dispose();
+        LetGo();
 
         // A holder whose heartbeat is older than 3 s no longer counts.
         Zdo(other).Set(HeartbeatKey, ZNet.instance.GetTime().Ticks - TimeSpan.FromSeconds(3.5).Ticks);
-        other.m_tamed = true;
-        player.m_hovering = other.gameObject;
         Assert.True(Hold(other));
     }
 
@@ -240,20 +244,20 @@ public class PickUpTests : IDisposable
         Controls();
         Controls(attack: true);
         Assert.True(player.InAttack());
-        Dispose();
+        LetGo();
 
         Character teleported = Tame(2f);
         Hold(teleported);
         player.TeleportTo(new Vector3(50f, 0f, 0f));
         Assert.False(TameCarry.IsHolding);
         Assert.True(teleported.GetComponent<Rigidbody>().useGravity);
-        Dispose();
+        LetGo();
 
         Hold(Tame(2f));
         InventoryGui.m_visible = true;
         Frames(0.04f);
         Assert.False(TameCarry.IsHolding);
-        Dispose();
+        LetGo();
 
         // The player outruns the tame's top speed, so it trails more than 3 m behind.
         Hold(Tame(2f));
@@ -263,7 +267,7 @@ public class PickUpTests : IDisposable
         Assert.True(TameCarry.IsHolding);
         Frames(0.4f);
         Assert.False(TameCarry.IsHolding);
-        Dispose();
+        LetGo();
 
         Character lost = Tame(2f);
         Hold(lost);
