@@ -65,6 +65,7 @@ public class PickUpTests : IDisposable
     /// <summary>Holds E on the tame past the hold time; true when it is picked up.</summary>
     private static bool Hold(Character tame)
     {
+        player.m_hovering = tame.gameObject;
         Use(true);
         Frames(0.4f);
         return TameCarry.IsHolding;
