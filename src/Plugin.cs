@@ -1,7 +1,6 @@
 using HarmonyLib;
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using BepInEx;
 using BepInEx.Configuration;
@@ -95,8 +94,8 @@ namespace PickUpTames
     internal static class TameCarry
     {
         // ---- replicated state ------------------------------------------------------------------------
-        private static readonly int HolderKey = StringExtensionMethods.GetStableHashCode("Zenverel.PickUpTames.Holder");
-        private static readonly int HeartbeatKey = StringExtensionMethods.GetStableHashCode("Zenverel.PickUpTames.Heartbeat");
+        private static readonly int HolderKey = "Zenverel.PickUpTames.Holder".GetStableHashCode();
+        private static readonly int HeartbeatKey = "Zenverel.PickUpTames.Heartbeat".GetStableHashCode();
 
         /// <summary>The heartbeat must be at most this old for another client to consider someone holds the tame.</summary>
         private const float HeartbeatTimeoutSeconds = 3f;
@@ -379,7 +378,7 @@ namespace PickUpTames
 
             // Gravity off so the spring alone decides height and does not sag against a constant
             // pull.
-            BodyRef.Invoke(c).useGravity = false;
+            BodyRef(c).useGravity = false;
 
             if (Plugin.LogPickUps)
             {
@@ -399,13 +398,13 @@ namespace PickUpTames
             {
                 heldView.GetZDO().Set(HolderKey, 0L);
 
-                Rigidbody body = BodyRef.Invoke(c);
+                Rigidbody body = BodyRef(c);
                 body.useGravity = true;
                 body.angularVelocity = Vector3.zero;
                 // Keeps only the yaw, removing the carry tilt so the tame lands upright.
                 body.rotation = Quaternion.Euler(0f, c.transform.eulerAngles.y, 0f);
 
-                ZSyncAnimation anim = AnimRef.Invoke(c);
+                ZSyncAnimation anim = AnimRef(c);
                 anim.SetFloat(ForwardSpeed, 0f);
             }
 
@@ -452,7 +451,7 @@ namespace PickUpTames
             // as it comes back. UpdateHeld drops it once this passes 0.5 s.
             snagTimer = spot.magnitude > SnagDistance ? snagTimer + dt : 0f;
 
-            Rigidbody body = BodyRef.Invoke(c);
+            Rigidbody body = BodyRef(c);
             Vector3 playerVel = player.GetVelocity();
             Vector3 velocity = body.linearVelocity;
 
@@ -482,7 +481,7 @@ namespace PickUpTames
             // way to the target rotation each step.
             body.rotation = Quaternion.Slerp(body.rotation, swing, 1f - Mathf.Exp(-TurnSharpness * dt));
 
-            ZSyncAnimation anim = AnimRef.Invoke(c);
+            ZSyncAnimation anim = AnimRef(c);
             // Legs paddle at 70% of walk speed, and onGround stays true so the animator keeps a
             // ground pose in mid-air.
             anim.SetFloat(ForwardSpeed, c.m_walkSpeed * PaddleSpeedFactor);
@@ -540,7 +539,7 @@ namespace PickUpTames
             // After the name and the pet line.
             lines.Insert(Mathf.Min(2, lines.Count), prompt);
             // Inserted after at most two lines, so a one-line panel gets the prompt at the end.
-            return string.Join("\n", lines.ToArray());
+            return string.Join("\n", lines);
         }
 
         /// <summary>
