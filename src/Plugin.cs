@@ -119,7 +119,7 @@ namespace PickUpTames
         private const float HoldGap = 0.35f;
         /// <summary>The tame's bottom is kept at least this far above the carrier's feet.</summary>
         private const float MinClearance = 0.5f;
-        /// <summary>Scales the leg animation speed and the spring's damping while carried.</summary>
+        /// <summary>Scales the leg animation speed while carried.</summary>
         private const float PaddleSpeedFactor = 0.7f;
 
         /// <summary>Distance from the hold point beyond which the tame counts as snagged.</summary>
@@ -441,26 +441,25 @@ namespace PickUpTames
 
             // Held a fixed distance in front of where the carrier looks, centred on that spot; the belly is
             // kept above the carrier's feet.
-            Vector3 above = cam.position + cam.forward * (Vector3.Dot(eye - cam.position, cam.forward) + clearance);
+            Vector3 holdPoint = cam.position + cam.forward * (Vector3.Dot(eye - cam.position, cam.forward) + clearance);
             // Keeps the centre at least halfHeight + 0.5 m above the carrier's feet, so the tame's
             // bottom stays 0.5 m up even when the carrier looks down.
-            above.y = Mathf.Max(above.y, player.transform.position.y + halfHeight + MinClearance);
+            holdPoint.y = Mathf.Max(holdPoint.y, player.transform.position.y + halfHeight + MinClearance);
 
-            Vector3 spot = above - c.GetCenterPoint();
+            Vector3 toHoldPoint = holdPoint - c.GetCenterPoint();
             // Counts up only while the tame stays more than 3 m from its spot and resets as soon
             // as it comes back. UpdateHeld drops it once this passes 0.5 s.
-            snagTimer = spot.magnitude > SnagDistance ? snagTimer + dt : 0f;
+            snagTimer = toHoldPoint.magnitude > SnagDistance ? snagTimer + dt : 0f;
 
             Rigidbody body = BodyRef(c);
             Vector3 playerVel = player.GetVelocity();
             Vector3 velocity = body.linearVelocity;
 
             // PD spring toward the spot, relative to the carrier so it never lags a moving player.
-            float omega = SpringFrequency;
-            // PD spring: stiffness is omega² = 81 and damping is 0.7 × 9 = 6.3 per second, applied
+            // PD spring: stiffness is 9² = 81 and damping is 2 × 0.35 × 9 = 6.3 per second, applied
             // to velocity relative to the carrier. Example: a spot 1 m off at rest with dt 0.02
             // adds 81 × 0.02 = 1.62 m/s toward it in one step.
-            velocity += (spot * (omega * omega) - (velocity - playerVel) * (PaddleSpeedFactor * omega)) * dt;
+            velocity += (toHoldPoint * (SpringFrequency * SpringFrequency) - (velocity - playerVel) * (2f * SpringDamping * SpringFrequency)) * dt;
             velocity = Vector3.ClampMagnitude(velocity, MaxSpeed);
             body.linearVelocity = velocity;
             // Rotation is set directly below, so no spin is allowed to build up.
