@@ -283,14 +283,13 @@ namespace PickUpTames
             // interaction, so commands and pets still work on a tap.
             if (!useHeld)
             {
-                GameObject hover = pressHover;
                 pressTame = null;
-                if (hover == null) return;
+                if (pressHover == null) return;
 
                 // try/finally so an exception in the game's Interact cannot leave the bypass
                 // switched on.
                 bypassInteract = true;
-                try { PlayerInteract.Invoke(player, new object[] { hover, false, false }); }
+                try { PlayerInteract.Invoke(player, new object[] { pressHover, false, false }); }
                 finally { bypassInteract = false; }
                 return;
             }
@@ -404,8 +403,7 @@ namespace PickUpTames
                 // Keeps only the yaw, removing the carry tilt so the tame lands upright.
                 body.rotation = Quaternion.Euler(0f, c.transform.eulerAngles.y, 0f);
 
-                ZSyncAnimation anim = AnimRef(c);
-                anim.SetFloat(ForwardSpeed, 0f);
+                AnimRef(c).SetFloat(ForwardSpeed, 0f);
             }
 
             // Collision restore runs even when ownership was lost, since the ignore pairs are
