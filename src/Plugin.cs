@@ -454,7 +454,7 @@ namespace PickUpTames
             Vector3 velocity = body.linearVelocity;
 
             // PD spring toward the spot, relative to the carrier so it never lags a moving player.
-            // PD spring: stiffness is 9² = 81 and damping is 2 × 0.35 × 9 = 6.3 per second, applied
+            // Stiffness is 9² = 81 and damping is 2 × 0.35 × 9 = 6.3 per second, applied
             // to velocity relative to the carrier. Example: a spot 1 m off at rest with dt 0.02
             // adds 81 × 0.02 = 1.62 m/s toward it in one step.
             velocity += (toHoldPoint * (SpringFrequency * SpringFrequency) - (velocity - playerVel) * (2f * SpringDamping * SpringFrequency)) * dt;
